@@ -1,0 +1,145 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Snake {
+	public class SnakeControlTests : IDisposable {
+
+		private class TestSnake : SnakeControl {
+			public ArrayList Points { get { return snakePoints; } }
+			public void Press(Keys key) { OnKeyDown(new KeyEventArgs(key)); }
+		}
+
+		private Form form = new Form();
+		private TestSnake snake = new TestSnake();
+		private int finished;
+		private bool deathBox;
+
+		// Hosts the control in a shown form and starts a game; no snack can lie on row y = 8
+		// when the height is 12.
+		private void Start(int width, int height) {
+			snake.Size = new Size(width, height);
+			form.ClientSize = new Size(width + 20, height + 20);
+			form.Controls.Add(snake);
+			snake.GameFinished += delegate { finished++; };
+			form.Show();
+			Application.DoEvents();
+			snake.Start();
+		}
+
+		private Point Head() {
+			return (Point)snake.Points[snake.Points.Count - 1];
+		}
+
+		private object Private(string name) {
+			return typeof(SnakeControl).GetField(name, System.Reflection.BindingFlags.NonPublic
+				| System.Reflection.BindingFlags.Instance).GetValue(snake);
+		}
+
+		private void PumpUntil(Func<bool> done, double seconds) {
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while(!done() && DateTime.Now < end) {
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(5);
+			}
+		}
+
+		private Point Step() {
+			Point head = Head();
+			PumpUntil(() => Head() != head, 3);
+			return Head();
+		}
+
+		private void Die() {
+			Timer closer = new Timer();
+			closer.Interval = 50;
+			closer.Tick += delegate {
+				foreach(Form open in Application.OpenForms) {
+					if(open.Text == "Snake Death") {
+						deathBox = true;
+						open.Close();
+						break;
+					}
+				}
+			};
+			closer.Start();
+			PumpUntil(() => finished > 0, 5);
+			closer.Dispose();
+		}
+
+		// The game timer outlives the form; a running game is paused so it ticks no more.
+		public void Dispose() {
+			snake.Pause();
+			form.Dispose();
+		}
+
+		[Fact]
+		public void StartLaysFiveCellsWithTheHeadLast() {
+			Start(40, 12);
+			Assert.Equal(5, snake.GetLength());
+			for(int cX = 0; cX < 5; cX++)
+				Assert.Equal(new Point(12 + 4 * cX, 8), (Point)snake.Points[cX]);
+		}
+
+		[Fact]
+		public void EachTickMovesTheHeadOneBlockAndDropsTheTail() {
+			Start(40, 12);
+			Assert.Equal(new Point(32, 8), Step());
+			Assert.Equal(new Point(16, 8), (Point)snake.Points[0]);
+			Assert.Equal(5, snake.GetLength());
+		}
+
+		[Fact]
+		public void DigitKeysSteerAndAReversalIsRefused() {
+			Start(40, 16);
+			snake.Press(Keys.D8);
+			Assert.Equal(new Point(28, 12), Step());
+			snake.Press(Keys.D4);
+			Assert.Equal(new Point(24, 12), Step());
+			snake.Press(Keys.D6);
+			Assert.Equal(new Point(20, 12), Step());
+			snake.Press(Keys.D2);
+			Assert.Equal(new Point(20, 8), Step());
+		}
+
+		[Fact]
+		public void HittingAWallEndsTheGameForGood() {
+			Start(40, 12);
+			Die();
+			Assert.True(deathBox);
+			Assert.Equal(1, finished);
+			Assert.Equal(5, snake.GetLength());
+			Assert.False(((Timer)Private("gameTimer")).Enabled);
+			Point head = Head();
+			snake.Resume();
+			PumpUntil(() => false, 0.5);
+			Assert.Equal(head, Head());
+			Assert.Equal(1, finished);
+		}
+
+		[Fact]
+		public void RunningIntoItselfKillsTheSnake() {
+			Start(40, 16);
+			snake.Press(Keys.Down);
+			Step();
+			snake.Press(Keys.Left);
+			Step();
+			snake.Press(Keys.Up);
+			Step();
+			Die();
+			Assert.Equal(1, finished);
+		}
+
+		[Fact]
+		public void PauseHoldsTheSnakeAndResumeMovesItAgain() {
+			Start(40, 12);
+			snake.Pause();
+			PumpUntil(() => false, 0.5);
+			Assert.Equal(new Point(28, 8), Head());
+			snake.Resume();
+			Assert.Equal(new Point(32, 8), Step());
+		}
+	}
+}
