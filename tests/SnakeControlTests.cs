@@ -69,6 +69,19 @@ namespace Snake {
 			closer.Dispose();
 		}
 
+		// On a 40 x 12 control every snack lies on row y = 4, which this loop runs along:
+		// right to x = 36, up, left along y = 4 to x = 0, up, right along y = 0, down again.
+		private void Eat() {
+			int length = snake.GetLength();
+			for(int tick = 0; tick < 40 && snake.GetLength() == length; tick++) {
+				Point head = Head();
+				if(head.Y == 4) snake.Press(head.X > 0 ? Keys.Left : Keys.Up);
+				else if(head.Y == 0) snake.Press(head.X < 36 ? Keys.Right : Keys.Down);
+				else snake.Press(head.X < 36 ? Keys.Right : Keys.Up);
+				Step();
+			}
+		}
+
 		// The game timer outlives the form; a running game is paused so it ticks no more.
 		public void Dispose() {
 			snake.Pause();
@@ -140,6 +153,31 @@ namespace Snake {
 			Assert.Equal(new Point(28, 8), Head());
 			snake.Resume();
 			Assert.Equal(new Point(32, 8), Step());
+		}
+
+		[Fact]
+		public void EatingASnackGrowsTheSnakeAndLaysANewOne() {
+			Start(40, 12);
+			int changes = 0;
+			snake.SnakeLengthChanged += delegate { changes++; };
+			Point snack = (Point)Private("snackPosition");
+			Eat();
+			Assert.Equal(snack, Head());
+			Assert.Equal(6, snake.GetLength());
+			Assert.Equal(1, changes);
+			Assert.DoesNotContain(Private("snackPosition"), snake.Points.ToArray());
+		}
+
+		[Fact]
+		public void EverySnakeLengthDivisibleByThreeSpeedsTheGameUp() {
+			Start(40, 12);
+			Timer gameTimer = (Timer)Private("gameTimer");
+			Assert.Equal(100, gameTimer.Interval);
+			Eat();
+			Assert.Equal(90, gameTimer.Interval);
+			Eat();
+			Assert.Equal(7, snake.GetLength());
+			Assert.Equal(90, gameTimer.Interval);
 		}
 	}
 }
