@@ -163,6 +163,17 @@ namespace Snake {
 			}
 		}
 
+		protected override bool IsInputKey(Keys keyData) {
+			switch(keyData) {
+				case Keys.Left:
+				case Keys.Right:
+				case Keys.Up:
+				case Keys.Down:
+					return true;
+			}
+			return base.IsInputKey(keyData);
+		}
+
 		protected override void OnPaint(PaintEventArgs paintg) {
 			// Draws with CreateGraphics rather than the Graphics passed in the paint arguments,
 			// and clears to BackColor, while Start and tail erasing use White.

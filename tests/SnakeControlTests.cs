@@ -118,6 +118,15 @@ namespace Snake {
 		}
 
 		[Fact]
+		public void ArrowKeysAreNotTakenAsDialogKeys() {
+			Start(40, 12);
+			foreach(Keys key in new Keys[] { Keys.Left, Keys.Right, Keys.Up, Keys.Down }) {
+				Message msg = Message.Create(snake.Handle, 0x0100, (IntPtr)(int)key, IntPtr.Zero);
+				Assert.False(snake.PreProcessMessage(ref msg));
+			}
+		}
+
+		[Fact]
 		public void HittingAWallEndsTheGameForGood() {
 			Start(40, 12);
 			Die();
