@@ -176,9 +176,9 @@ namespace Snake {
 
 		protected override void OnPaint(PaintEventArgs paintg) {
 			// Draws with CreateGraphics rather than the Graphics passed in the paint arguments,
-			// and clears to BackColor, while Start and tail erasing use White.
+			// and clears to White, as Start and tail erasing do.
 			Graphics gx = CreateGraphics();
-			gx.Clear(BackColor);
+			gx.Clear(Color.White);
 
 			SolidBrush bodyBrush = new SolidBrush(snakeBodyColor);
 			SolidBrush headBrush = new SolidBrush(snakeHeadColor);
