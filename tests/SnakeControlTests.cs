@@ -152,6 +152,7 @@ namespace Snake {
 			Step();
 			Die();
 			Assert.Equal(1, finished);
+			Assert.Equal(new Point(24, 8), Head());
 		}
 
 		[Fact]
