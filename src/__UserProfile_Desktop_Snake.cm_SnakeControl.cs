@@ -343,12 +343,11 @@ namespace Snake {
 			//Check if the snake has hit itself!
 			bool wasDeath = false;
         
-			// Compares every earlier cell with the last cell in the list. This runs before the new
-			// head is added, so the last cell is the previous head, not the new position in x and
-			// y.
-			for(int cX = 0; cX < snakePoints.Count - 1; cX++) {
+			// Compares the new position in x and y with every body cell but the tail, which moves
+			// away on this tick, and the previous head, which the new position never equals.
+			for(int cX = 1; cX < snakePoints.Count - 1; cX++) {
 				Point pointA = (Point)snakePoints[cX];
-				Point pointB = (Point)snakePoints[snakePoints.Count - 1];
+				Point pointB = new Point(x, y);
 				if(pointA == pointB)
 				{
 					DoDead();

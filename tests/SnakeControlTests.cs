@@ -149,10 +149,9 @@ namespace Snake {
 			snake.Press(Keys.Left);
 			Step();
 			snake.Press(Keys.Up);
-			Step();
 			Die();
 			Assert.Equal(1, finished);
-			Assert.Equal(new Point(24, 8), Head());
+			Assert.Equal(new Point(24, 12), Head());
 		}
 
 		[Fact]
