@@ -155,6 +155,16 @@ namespace Snake {
 		}
 
 		[Fact]
+		public void ARepaintClearsToTheWhiteThatTailErasingUses() {
+			Start(40, 12);
+			snake.Refresh();
+			Bitmap screen = new Bitmap(1, 1);
+			using(Graphics gx = Graphics.FromImage(screen))
+				gx.CopyFromScreen(snake.PointToScreen(new Point(0, 0)), Point.Empty, screen.Size);
+			Assert.Equal(Color.White.ToArgb(), screen.GetPixel(0, 0).ToArgb());
+		}
+
+		[Fact]
 		public void PauseHoldsTheSnakeAndResumeMovesItAgain() {
 			Start(40, 12);
 			snake.Pause();
