@@ -174,7 +174,7 @@ namespace Snake {
 			return base.IsInputKey(keyData);
 		}
 
-		protected override void OnPaint(PaintEventArgs paintg) {
+		protected override void OnPaint(PaintEventArgs e) {
 			// Draws with CreateGraphics rather than the Graphics passed in the paint arguments,
 			// and clears to White, as Start and tail erasing do.
 			Graphics gx = CreateGraphics();
