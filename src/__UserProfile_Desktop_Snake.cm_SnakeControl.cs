@@ -414,7 +414,7 @@ namespace Snake {
 
 		#region ClassProperty
 		
-		#region gamePariables
+		#region gameVariables
 		
 		public int BlockSize {
 			
@@ -435,7 +435,7 @@ namespace Snake {
 			// Throws if Start has never been called, because snakePoints is still null.
 			return snakePoints.Count;
 		}
-		#endregion gamePariables
+		#endregion gameVariables
 		
 		#region Snake Colors
 
